@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using GARRINIX.Multispaceinvaders.Input;
-using GARRINIX.Multispaceinvaders.Sound;
+using GARRINIX.Multispaceinvaders.Audio;
 using GARRINIX.Multispaceinvaders.Graphics;
 
 namespace GARRINIX.Multispaceinvaders.Core {

@@ -8,10 +8,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Net;
 
-using GARRINIX.Multispaceinvaders.Core.Screens;
 using GARRINIX.Multispaceinvaders.Audio;
 using GARRINIX.Multispaceinvaders.Network;
 namespace GARRINIX.Multispaceinvaders.Core

@@ -43,7 +43,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             shooterColor = Playership.GetIndexColor(shooterIdx);
 
             velocity = vel;
-            type = AnimatedSprite.TypeOfAnimation.BACKANDFORTH;
+            type = TypeOfAnimation.BACKANDFORTH;
             cellHeight = spriteTexture.Height;
             startCell = ANIMATIONFIRSTCELL;
             endCell = ANIMATIONLASTCELL;
@@ -64,7 +64,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             shooterColor = Color.White;
 
             velocity = vel;
-            type = AnimatedSprite.TypeOfAnimation.BACKANDFORTH;
+            type = TypeOfAnimation.BACKANDFORTH;
             cellHeight = spriteTexture.Height;
             startCell = ANIMATIONFIRSTCELL;
             endCell = ANIMATIONLASTCELL;

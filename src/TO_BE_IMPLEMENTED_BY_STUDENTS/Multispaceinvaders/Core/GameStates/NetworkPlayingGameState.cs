@@ -223,7 +223,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                 {
                     // change state
                     nextState = (InvadersGame.EndOfGameCondition == EndOfGameCondition.DEFEAT) ?
-                        GameStateType.GAMEOVER : GameStateType.YOUWON;
+                        GameStateType.LOSTGAME : GameStateType.WONGAME;
 
                     // hold on the background music
                     InvadersGame.SoundWrapper.StopMusic();
@@ -461,6 +461,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     {
                         Bullet bullet = new Bullet(EnemyShip.GetBulletTexture(), new Vector2(0, 2),
                             (byte) 0xFF, InvadersGame.ReceivedPlayersUpdate.InvaderBulletIndices[i]);
+                        bullet.Position = InvadersGame.ReceivedPlayersUpdate.InvaderBulletPositions[i];
                         newInvaderBullets.Add(bullet);
                     }
                 }
@@ -632,7 +633,8 @@ namespace GARRINIX.Multispaceinvaders.Core
                         newData[InvadersGame.ReceivedEnemyFleetUpdate.ShooterIndices[i]].Add(
                             new Bullet(Playership.GetBulletTexture(), new Vector2(0, -3),
                                        InvadersGame.ReceivedEnemyFleetUpdate.ShooterIndices[i],
-                                       InvadersGame.ReceivedEnemyFleetUpdate.PlayerBulletIndices[i]));
+                                       InvadersGame.ReceivedEnemyFleetUpdate.PlayerBulletIndices[i])
+                            { Position = InvadersGame.ReceivedEnemyFleetUpdate.PlayerBulletPositions[i] });
                 }
                 playerBullets = newData;
 

@@ -105,6 +105,8 @@ namespace GARRINIX.Multispaceinvaders.Tests
 
         public void Dispose()
         {
+            // as the end of the game's process would
+            Game.DisposeCurrentNetworkSession();
             Game.Dispose();
             // MonoGame shuts OpenAL down with its game but does not start it again for the next one
             FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);

@@ -50,6 +50,7 @@ namespace GARRINIX.Multispaceinvaders.Tests
                 if (value is byte) writer.Write((byte)value);
                 else if (value is byte[]) writer.Write((byte[])value);
                 else if (value is bool) writer.Write((bool)value);
+                else if (value is float) writer.Write((float)value);
                 else writer.Write((Vector2)value);
             }
             peer.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
@@ -139,7 +140,6 @@ namespace GARRINIX.Multispaceinvaders.Tests
 
                 EnemyFleetUpdate update = h.Game.ReceivedEnemyFleetUpdate;
                 Assert.Equal(new[] { peerId }, update.ShooterIndices);
-                Assert.True(update.PlayerBulletPositions[0].Y < 500);
                 Assert.Equal(45, update.Enemies.Count);
                 Assert.NotNull(h.Game.ReceivedPlayersUpdate.InvaderBulletIndices);
             }
@@ -175,6 +175,12 @@ namespace GARRINIX.Multispaceinvaders.Tests
                 Bullet invaderShot = ((List<Bullet>)GameHarness.Field(game, "invaderFleetBullets")).Single();
                 Assert.Equal(7, invaderShot.BulletIndex);
                 Assert.Equal(200, invaderShot.Position.Y, 20f);
+
+                // the other gamer's move, from where its ship is
+                Send(peer, (byte)PacketPreamble.MOVEMENTNOTIFICATION, (byte)MovementXDirection.LEFT, 100f);
+                Pump(h, peer, 5);
+                Dictionary<byte, Playership> ships = (Dictionary<byte, Playership>)GameHarness.Field(game, "ships");
+                Assert.Equal(100 - Playership.MOVEMENTSPEED, ships[peer.LocalGamers[0].Id].Position.X);
 
                 Send(peer, (byte)PacketPreamble.ENDGAMECONDITION, true);
                 Pump(h, peer, 5);

@@ -305,6 +305,9 @@ namespace GARRINIX.Multispaceinvaders.Core
                             if (InvadersGame.ReceivedMovementNotifications.ContainsKey(ship.PlayerIndex))
                             {
                                 xdir = InvadersGame.ReceivedMovementNotifications[ship.PlayerIndex].XDir;
+                                // the other gamers' ships go on from where their own games have them
+                                if (ship.PlayerIndex != localGamerIndex)
+                                    ship.Position = new Vector2(InvadersGame.ReceivedMovementNotifications[ship.PlayerIndex].Pos, ship.Position.Y);
                             }
                             else
                                 xdir = MovementXDirection.STILL;

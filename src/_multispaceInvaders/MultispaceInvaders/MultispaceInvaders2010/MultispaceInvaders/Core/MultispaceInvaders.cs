@@ -310,7 +310,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                             mn.XDir = xDir;
                             mn.Pos = xPos;
 
-                            movementNotifications.Add(sender.Id, mn);
+                            movementNotifications[sender.Id] = mn;
                             break;
                         case PacketPreamble.PLAYERSDATAUPDATE:
                             if (sender.Id == serverRoleIndices[0])

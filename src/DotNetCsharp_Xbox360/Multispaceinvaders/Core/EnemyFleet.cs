@@ -68,6 +68,14 @@ namespace GARRINIX.Multispaceinvaders.Core
         private byte nextInvaderBulletIndex = 0;
 
         /// <summary>
+        /// Every ship of the fleet, column by column.
+        /// </summary>
+        private IEnumerable<EnemyShip> Ships
+        {
+            get { return this.SelectMany(column => column); }
+        }
+
+        /// <summary>
         /// Replaces the fleet with a new wave, at the top of the window.
         /// </summary>
         /// <param name="enemiesPerColumn">Ships in each column.</param>
@@ -100,7 +108,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         public void Update(GameTime gameTime, float battleFieldWidth)
         {
             March(battleFieldWidth);
-            foreach (EnemyShip ship in this.SelectMany(column => column))
+            foreach (EnemyShip ship in Ships)
                 ship.Update(gameTime);
         }
 
@@ -111,7 +119,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         public bool LocalUpdate(GameTime gameTime, List<Bullet> invaderBullets, float battleFieldWidth, float shipTop, SoundWrapper soundWrapper)
         {
             March(battleFieldWidth);
-            foreach (EnemyShip ship in this.SelectMany(column => column))
+            foreach (EnemyShip ship in Ships)
                 ship.LocalUpdate(gameTime, battleFieldWidth, invaderBullets, soundWrapper);
             return CheckBottom(shipTop);
         }
@@ -124,14 +132,13 @@ namespace GARRINIX.Multispaceinvaders.Core
             if (Count == 0)
                 return;
 
-            IEnumerable<EnemyShip> ships = this.SelectMany(column => column);
             bool atWall = xVelocity > 0 ?
-                ships.Max(ship => ship.BoundingBox.Right) + xVelocity > battleFieldWidth :
-                ships.Min(ship => ship.BoundingBox.Left) + xVelocity < 0;
+                Ships.Max(ship => ship.BoundingBox.Right) + xVelocity > battleFieldWidth :
+                Ships.Min(ship => ship.BoundingBox.Left) + xVelocity < 0;
 
             if (atWall)
                 xVelocity = -xVelocity;
-            foreach (EnemyShip ship in ships)
+            foreach (EnemyShip ship in Ships)
             {
                 if (atWall)
                     ship.Scroll(STEPDOWN);
@@ -145,7 +152,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// </summary>
         public void GenerateRandomShots(List<Bullet> shots)
         {
-            foreach (EnemyShip ship in this.SelectMany(column => column))
+            foreach (EnemyShip ship in Ships)
             {
                 int shotsBefore = shots.Count;
                 ship.RandomFire(shots, nextInvaderBulletIndex);
@@ -172,7 +179,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// </summary>
         public bool CheckCollision(Bullet shot, out byte deadEnemyIndex)
         {
-            EnemyShip hit = this.SelectMany(column => column).FirstOrDefault(ship => ship.CheckCollision(shot));
+            EnemyShip hit = Ships.FirstOrDefault(ship => ship.CheckCollision(shot));
             deadEnemyIndex = hit == null ? (byte)0 : hit.ShipIndex;
             if (hit == null)
                 return false;
@@ -196,14 +203,14 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// </summary>
         public bool CheckBottom(float shipTop)
         {
-            return this.SelectMany(column => column).Any(ship => ship.BoundingBox.Bottom >= shipTop);
+            return Ships.Any(ship => ship.BoundingBox.Bottom >= shipTop);
         }
 
         #endregion
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            foreach (EnemyShip ship in this.SelectMany(column => column))
+            foreach (EnemyShip ship in Ships)
                 ship.Draw(spriteBatch);
         }
     }

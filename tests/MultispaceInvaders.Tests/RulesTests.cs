@@ -89,6 +89,18 @@ namespace GARRINIX.Multispaceinvaders.Tests
         }
 
         [Fact]
+        public void AnInvaderGoesThroughItsCellsAndBackOneCellPerCellTime()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                EnemyShip ship = new EnemyShip(new Texture2D(h.Game.GraphicsDevice, 128, 24), 0);
+                GameTime step = new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(61));
+                int[] cells = Enumerable.Range(0, 5).Select(i => { ship.Update(step); return (int)GameHarness.Field(ship, "currentCell"); }).ToArray();
+                Assert.Equal(new[] { 1, 2, 3, 2, 1 }, cells);
+            }
+        }
+
+        [Fact]
         public void AHitRemovesTheShipReportsItsIndexAndDropsAnEmptiedColumn()
         {
             using (GameHarness h = new GameHarness())

@@ -102,7 +102,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     forwardAnimation = true;
                 }
 
-                lastCellUpdate -= (endCell - startCell) * secondsPerCell;                
+                lastCellUpdate -= secondsPerCell;                
             }
         }
 

@@ -325,12 +325,12 @@ namespace GARRINIX.Multispaceinvaders.Core
             string lives = "Lives: " + ships[0].CurrentLives;
             Vector2 livesOffset = highlightLivesTimer <= 0 ? scoreFont.MeasureString(lives) : highlightFont.MeasureString(lives);
             Color livesColor = highlightLivesTimer <= 0 ? Color.White : HIGHLIGHTLIVESCOLOR;
-            spriteBatch.DrawString(scoreFont, lives, new Vector2(GraphicsDev.Viewport.Width - 2, 29) - livesOffset, livesColor);
+            spriteBatch.DrawString(highlightLivesTimer <= 0 ? scoreFont : highlightFont, lives, new Vector2(GraphicsDev.Viewport.Width - 2, 29) - livesOffset, livesColor);
 
             string scorepoints = "Score: " + score;
             Vector2 scoreOffset = highlightScorePointsTimer <= 0 ? scoreFont.MeasureString(scorepoints) : highlightFont.MeasureString(scorepoints);
             Color scoreColor = highlightScorePointsTimer <= 0 ? Color.White : HIGHLIGHTSCORECOLOR;
-            spriteBatch.DrawString(scoreFont, scorepoints, new Vector2(GraphicsDev.Viewport.Width - 2, 51) - scoreOffset, scoreColor);
+            spriteBatch.DrawString(highlightScorePointsTimer <= 0 ? scoreFont : highlightFont, scorepoints, new Vector2(GraphicsDev.Viewport.Width - 2, 51) - scoreOffset, scoreColor);
             spriteBatch.End();
 
             // written here so I don't have to check this twice

@@ -138,10 +138,15 @@ namespace Microsoft.Xna.Framework.Net
         public int CurrentGamerCount { get; }
     }
 
-    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>
+    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
         internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> sessions)
             : base(sessions)
+        {
+        }
+
+        // A search result holds no socket here: there is nothing to release.
+        public void Dispose()
         {
         }
     }

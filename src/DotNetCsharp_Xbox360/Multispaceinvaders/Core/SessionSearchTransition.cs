@@ -108,6 +108,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             AvailableNetworkSessionCollection sessions = NetworkSession.EndFind(iar);
             if (sessions.Count == 0)
             {
+                sessions.Dispose();
                 activatedSearch = false;
             }
             else

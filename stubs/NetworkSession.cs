@@ -405,10 +405,11 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         // The gamer leaves AllGamers before its events are raised. A departed host is replaced
-        // by the lowest id (every peer picks the same one), or ends the session.
+        // by the lowest id (every peer picks the same one) after GamerLeft, or ends the session.
         private void RemoveGamer(NetworkGamer gamer, NetworkSessionEndReason reason)
         {
             gamers.Remove(gamer);
+            events.Enqueue(() => GamerLeft?.Invoke(this, new GamerLeftEventArgs(gamer)));
             if (gamer.IsHost)
             {
                 gamer.isHost = false;
@@ -426,7 +427,6 @@ namespace Microsoft.Xna.Framework.Net
                     events.Enqueue(() => HostChanged?.Invoke(this, new HostChangedEventArgs(gamer, newHost)));
                 }
             }
-            events.Enqueue(() => GamerLeft?.Invoke(this, new GamerLeftEventArgs(gamer)));
             if (SessionState == NetworkSessionState.Ended)
                 events.Enqueue(() => SessionEnded?.Invoke(this, new NetworkSessionEndedEventArgs(reason)));
         }

@@ -200,6 +200,8 @@ namespace GARRINIX.Multispaceinvaders.Tests
                 byte peerId = peer.LocalGamers[0].Id;
                 Dictionary<byte, Playership> ships = (Dictionary<byte, Playership>)GameHarness.Field(h.State, "ships");
                 Assert.Equal(2, ships.Count);
+                Assert.NotEqual(ships[gameId].Position.X, ships[peerId].Position.X);
+                Assert.All(ships.Values, ship => Assert.InRange(ship.BoundingBox.Left, 0, h.Game.GraphicsDevice.Viewport.Width - ship.BoundingBox.Width));
 
                 peer.Dispose();
                 h.Frames(5);
@@ -209,6 +211,41 @@ namespace GARRINIX.Multispaceinvaders.Tests
                 Assert.True(h.Game.IsPlayerDataServer && h.Game.IsEnemyFleetDataServer);
                 Assert.False(ships.ContainsKey(peerId));
                 Assert.False(((NetworkPlayingGameState)h.State).FinalScorePoints.ContainsKey(peerId));
+            }
+        }
+
+        [Fact]
+        public void AGamerWhoLeftAnEarlierSessionTakesNoShipFromTheNextGame()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                NetworkSession first = JoinAndStart(h, (peerId, gameId) => new[] { peerId, peerId });
+                Send(first, (byte)PacketPreamble.ENDGAMECONDITION, true);
+                Pump(h, first, 5);
+                first.Dispose();
+                h.Frames(5);
+                h.Press(Keys.Enter);
+                Assert.IsType<MainMenu>(h.State);
+
+                using (NetworkSession second = JoinAndStart(h, (peerId, gameId) => new[] { peerId, peerId }))
+                {
+                    h.Frames(2);
+                    Assert.Equal(2, ((Dictionary<byte, Playership>)GameHarness.Field(h.State, "ships")).Count);
+                }
+            }
+        }
+
+        [Fact]
+        public void WhenTheHostLeavesASessionWithoutMigrationItEndsAndTheGameRunsOn()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                NetworkSession peer = JoinAndStart(h, (peerId, gameId) => new[] { peerId, peerId });
+                peer.AllowHostMigration = false;
+                Pump(h, peer, 5);
+                peer.Dispose();
+                h.Frames(300);
+                Assert.Null(GameHarness.Field(h.Game, "networkSession"));
             }
         }
     }

@@ -562,7 +562,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             // end of the game, if the enemy got too close to the players'
             if (!createNewWave)
             {
-                if (invadersFleet.CheckBottom(ships[InvadersGame.NetworkLocalGamerIndex].BoundingBox.Top))
+                if (invadersFleet.CheckBottom(ships[localGamerIndex].BoundingBox.Top))
                 {
                     InvadersGame.SendEndOfGameUpdate(EndOfGameCondition.DEFEAT);
                 }
@@ -740,16 +740,16 @@ namespace GARRINIX.Multispaceinvaders.Core
             Vector2 textSize = (highlightLivesTimer <= 0) ? this.scoreFont.MeasureString(text) :
                 this.highlightFont.MeasureString(text);
             Color textColor = (highlightLivesTimer <= 0) ? Color.White : HIGHLIGHTLIVESCOLOR;
-            this.spriteBatch.DrawString(this.scoreFont,
+            this.spriteBatch.DrawString((highlightLivesTimer <= 0) ? this.scoreFont : this.highlightFont,
                                         text,
                                         new Vector2(GraphicsDev.Viewport.Width - 2.0f, 29.0f) - textSize,
                                         textColor);
 
-            text = "Score: " + scores[InvadersGame.NetworkLocalGamerIndex];
+            text = "Score: " + scores[localGamerIndex];
             textSize = (highlightScorePointsTimer <= 0) ? this.scoreFont.MeasureString(text) :
                 this.highlightFont.MeasureString(text);
             textColor = (highlightScorePointsTimer <= 0) ? Color.White : HIGHLIGHTSCORECOLOR;
-            this.spriteBatch.DrawString(this.scoreFont,
+            this.spriteBatch.DrawString((highlightScorePointsTimer <= 0) ? this.scoreFont : this.highlightFont,
                                         text,
                                         new Vector2(GraphicsDev.Viewport.Width - 2.0f, 51.0f) - textSize,
                                         textColor);
@@ -815,7 +815,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
                 playershipComponent.Position = new Vector2(
                     GraphicsDev.Viewport.Width / 2 - playershipComponent.Texture.Width / 2
-                        - movement * gamerIndex,
+                        - movement * gamerIndex / 2,
                     GraphicsDev.Viewport.Height - playershipComponent.Texture.Height / 2);
 
                 // setup score
@@ -824,6 +824,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                 returnShips.Add(g.Id, playershipComponent);
                 // setup player bullets
                 playerBullets.Add(g.Id, new List<Bullet>());
+                gamerIndex++;
             }
 
             return returnShips;

@@ -177,7 +177,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         public bool NetworkGameStarted
         {
             //세션 상태가 진행중인상황
-            get { return networkSession.SessionState == NetworkSessionState.Playing; }
+            get { return networkSession != null && networkSession.SessionState == NetworkSessionState.Playing; }
 
         }
 
@@ -233,8 +233,9 @@ namespace GARRINIX.Multispaceinvaders.Core
             {
                 //network session maintenance and read available data from session
                 networkSession.Update();
-                //read available data from session
-                readData();
+                //read available data from session, unless the update ended it
+                if (networkSession != null)
+                    readData();
             }
 
             this.gameStateMachine.Update(gameTime);
@@ -519,7 +520,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// </returns>
         private bool SendData(byte recipientIndex, SendDataOptions op)
         {
-            if(packetWriter != null && packetWriter.Length > 0)
+            if(packetWriter != null && packetWriter.Length > 0 && networkSession != null)
             {
                 LocalNetworkGamer localGamer = networkSession.LocalGamers[0];
                 if(recipientIndex == 255)
@@ -696,6 +697,8 @@ namespace GARRINIX.Multispaceinvaders.Core
         private void HookSessionEvents()
         {
             Console.WriteLine("Now adding delegates to handle network events..");
+            // gamers who left an earlier session are no gamers of this one
+            gamerLeftIndices.Clear();
             // whenever a gamer join, gamer left, or session ended,
             // the event delegate modifies networkSession(object) and gamer-status checking variables
             networkSession.GamerJoined += new EventHandler<GamerJoinedEventArgs>(GamerJoinedHandler);
@@ -778,6 +781,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                         Console.WriteLine("PlayerDataSever is gone (" + serverRoleIndices[0] +")");
                     if(networkSession.FindGamerById(serverRoleIndices[1]) == null)
                         Console.WriteLine("EnemyFleetDataSever is gone (" +serverRoleIndices[1] + ")");
+                    ReAssignServerRoles();
                 }
 
             }

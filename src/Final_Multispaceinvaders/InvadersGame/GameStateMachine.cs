@@ -91,7 +91,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
                         case GameStateType.SINGLEPLAYINGGAME:
                             previousGameState = null;
-                            currentGameState = new SinglePlayingGameState(this.invadersGame, 5);
+                            currentGameState = new SinglePlayingGameState(this.invadersGame, SinglePlayingGameState.DEFAULTDIFFICULTY);
                             break;
 
                         case GameStateType.MAINMENU:
@@ -137,7 +137,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                             break;
                         case GameStateType.NETWORKPLAYINGGAME:
                             previousGameState = null;
-                            currentGameState = new NetworkPlayingGameState(this.invadersGame, 3);
+                            currentGameState = new NetworkPlayingGameState(this.invadersGame, NetworkPlayingGameState.DEFAULTDIFFICULTY);
                             break;
                         
                     }

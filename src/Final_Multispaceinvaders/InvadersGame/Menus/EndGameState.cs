@@ -181,9 +181,9 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             // One line for the local score and one for the best score.
             this.finalScores = new string[] {
-                "Local score: " + (localScore + (bonus ? 500 : 0)) +
+                "Local score: " + (localScore + (bonus ? NetworkPlayingGameState.VICTORYBONUSSCORE : 0)) +
                 " (" + InvadersGame.GetNetworkGamerTag(InvadersGame.NetworkLocalGamerIndex) + ")",
-                "Best score: " + (maxScore + (bonus ? 500 : 0)) + " (" +
+                "Best score: " + (maxScore + (bonus ? NetworkPlayingGameState.VICTORYBONUSSCORE : 0)) + " (" +
                 maxNames + ")" };
         }
     }

@@ -462,7 +462,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     // add a new bullet
                     if (!found)
                     {
-                        Bullet bullet = new Bullet(EnemyShip.GetBulletTexture(), new Vector2(0, 2),
+                        Bullet bullet = new Bullet(EnemyShip.GetBulletTexture(), new Vector2(0, EnemyShip.BULLETYVELOCITY),
                             (byte) 0xFF, InvadersGame.ReceivedPlayersUpdate.InvaderBulletIndices[i]);
                         bullet.Position = InvadersGame.ReceivedPlayersUpdate.InvaderBulletPositions[i];
                         newInvaderBullets.Add(bullet);
@@ -499,7 +499,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             {
                 // calculate shellFireOrigin
                 Bullet b = new Bullet(Playership.GetBulletTexture(),
-                    new Vector2(0, -3), shooter.SenderIndex,
+                    new Vector2(0, Playership.BULLETYVELOCITY), shooter.SenderIndex,
                         ships[shooter.SenderIndex].NextBulletIndex);
                  b.Position = shooter.Pos;
 
@@ -634,7 +634,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     // if a player bullet with a given shooter and bullet index is not found, add a new one
                     if (!found)
                         newData[InvadersGame.ReceivedEnemyFleetUpdate.ShooterIndices[i]].Add(
-                            new Bullet(Playership.GetBulletTexture(), new Vector2(0, -3),
+                            new Bullet(Playership.GetBulletTexture(), new Vector2(0, Playership.BULLETYVELOCITY),
                                        InvadersGame.ReceivedEnemyFleetUpdate.ShooterIndices[i],
                                        InvadersGame.ReceivedEnemyFleetUpdate.PlayerBulletIndices[i])
                             { Position = InvadersGame.ReceivedEnemyFleetUpdate.PlayerBulletPositions[i] });
@@ -806,7 +806,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             foreach (var g in networkGamers)
             {
-                Playership playershipComponent = new Playership(2, g.Id,
+                Playership playershipComponent = new Playership(Playership.DEFAULTLIVES, g.Id,
                     this.ContentManager.Load<Texture2D>("playershipSheet"));
 
                 // offset of the ship along the x axis

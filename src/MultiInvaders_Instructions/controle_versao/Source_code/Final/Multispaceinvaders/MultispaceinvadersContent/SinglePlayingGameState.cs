@@ -98,7 +98,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             invadersFleet = new EnemyFleet();
             invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel, ContentManager.Load<Texture2D>("spaceInvaderSheet"));
 
-            ships[0] = new Playership(2, (byte)rand.Next(0, 20),
+            ships[0] = new Playership(Playership.DEFAULTLIVES, (byte)rand.Next(0, 20),
                 ContentManager.Load<Texture2D>("playershipSheet"));
             ships[0].Position = new Vector2(GraphicsDev.Viewport.Width / 2 - ships[0].Texture.Width / 2,
                 GraphicsDev.Viewport.Height - ships[0].Texture.Height / 2);
@@ -217,7 +217,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                             garbage.Add(x);
                             InvadersGame.SoundWrapper.PlayCue(ENEMYEXPLODED);
                             highlightScorePointsTimer = HIGHLIGHTTIME;
-                            score += 50;
+                            score += HITSCORE;
 
                             // caso tenha acabado as naves Inimigas
                             if (invadersFleet.Count == 0)

@@ -146,8 +146,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             // randomize the initial background
             Random randomizer = new Random();
-            int i = randomizer.Next(NUMOFBACKGROUNDS);
-            string texName = "game_back" + i;
+            string texName = "game_back" + randomizer.Next(NUMOFBACKGROUNDS);
 
             sceneBackground = new Background(this.ContentManager.Load<Texture2D>(texName),
                                              GraphicsDev.Viewport.Width, GraphicsDev.Viewport.Height);
@@ -463,7 +462,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     if (!found)
                     {
                         Bullet bullet = new Bullet(EnemyShip.GetBulletTexture(), new Vector2(0, EnemyShip.BULLETYVELOCITY),
-                            (byte) 0xFF, InvadersGame.ReceivedPlayersUpdate.InvaderBulletIndices[i]);
+                            0xFF, InvadersGame.ReceivedPlayersUpdate.InvaderBulletIndices[i]);
                         bullet.Position = InvadersGame.ReceivedPlayersUpdate.InvaderBulletPositions[i];
                         newInvaderBullets.Add(bullet);
                     }
@@ -595,7 +594,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     infraUpdateKillRecords, createNewWave);
                 infraUpdateKillRecords.Clear();
                 enemyUpdateTimer -= ((float)Math.Floor(enemyUpdateTimer / ENEMYUPDATESTIME)) *
-                (float)ENEMYUPDATESTIME;
+                ENEMYUPDATESTIME;
             }
             enemyUpdateTimer += (float) gameTime.ElapsedGameTime.TotalSeconds;
         }

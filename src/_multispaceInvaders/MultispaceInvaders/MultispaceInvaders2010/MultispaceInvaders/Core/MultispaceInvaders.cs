@@ -635,7 +635,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     {
                         if(networkSession.SessionState == NetworkSessionState.Lobby)
                         {
-                            byte[] assignedRoles = AssignServerRoles();
+                            AssignServerRoles();
                             BroadcastServerRoles();
                             networkSession.StartGame();
 

@@ -78,8 +78,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             gamePause = false;
 
             Random rand = new Random();
-            int generatedValue = rand.Next(NUMOFBACKGROUNDS);
-            string backgroundPic = "game_back" + generatedValue;
+            string backgroundPic = "game_back" + rand.Next(NUMOFBACKGROUNDS);
             sceneBackground = new Background(ContentManager.Load<Texture2D>(backgroundPic), GraphicsDev.Viewport.Width, GraphicsDev.Viewport.Height);
 
             scoreFont = ContentManager.Load<SpriteFont>("small Quartz MS");

@@ -60,7 +60,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// <param name="vel"></param>
         public Bullet(Texture2D spriteTexture, Vector2 vel) : base(spriteTexture)
         {
-            shooterIndex = (byte)255;
+            shooterIndex = 255;
             shooterColor = Color.White;
 
             velocity = vel;

@@ -23,8 +23,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                 InvadersGame.SoundWrapper.PlayMusic(MENUBACKGROUNDMUSICCUE);
 
             Random rand = new Random();
-            int generatedValue = rand.Next(NUMOFBACKGROUNDS);
-            string backgroundPic = "menu_back" + generatedValue;
+            string backgroundPic = "menu_back" + rand.Next(NUMOFBACKGROUNDS);
             sceneBackground = new Background(ContentManager.Load<Texture2D>(backgroundPic), GraphicsDev.Viewport.Width, GraphicsDev.Viewport.Height);
 
 

@@ -56,7 +56,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
         public override void Draw(GameTime gameTime)
         {
-            Color backColor = Color.White; ;
+            Color backColor = Color.White;
             backColor.A = 160;
 
             //darken down background

@@ -117,7 +117,7 @@ namespace GARRINIX.Multispaceinvaders.Input
         /// <summary>
         /// Only allows readonly access to whether the gamepad
         /// was connected at the last update.</summary>
-        public bool ISPadConnected
+        public bool IsPadConnected
         {
             get { return gamePadState.IsConnected; }
         }        
@@ -145,45 +145,45 @@ namespace GARRINIX.Multispaceinvaders.Input
         private static void setupLookupActionMapping()
         {
             actionMapping = new Dictionary<ActionPerformed, InputItem>();
-            for (ActionPerformed a = ActionPerformed.SELECT; a <= ActionPerformed.PAUSE; a++)
+            for (ActionPerformed action = ActionPerformed.SELECT; action <= ActionPerformed.PAUSE; action++)
             {
-                InputItem i = new InputItem();
-                switch (a)
+                InputItem item = new InputItem();
+                switch (action)
                 {
                     case ActionPerformed.SELECT:
-                        i.Button = Buttons.A;
-                        i.Key = Keys.Enter;
+                        item.Button = Buttons.A;
+                        item.Key = Keys.Enter;
                         break;
                     case ActionPerformed.UP:
-                        i.Button = Buttons.DPadUp;
-                        i.Key = Keys.Up;
+                        item.Button = Buttons.DPadUp;
+                        item.Key = Keys.Up;
                         break;
                     case ActionPerformed.DOWN:
-                        i.Button = Buttons.DPadDown;
-                        i.Key = Keys.Down;
+                        item.Button = Buttons.DPadDown;
+                        item.Key = Keys.Down;
                         break;
                     case ActionPerformed.LEFT:
-                        i.Button = Buttons.DPadLeft;
-                        i.Key = Keys.Left;
+                        item.Button = Buttons.DPadLeft;
+                        item.Key = Keys.Left;
                         break;
                     case ActionPerformed.RIGHT:
-                        i.Button = Buttons.DPadRight;
-                        i.Key = Keys.Right;
+                        item.Button = Buttons.DPadRight;
+                        item.Key = Keys.Right;
                         break;
                     case ActionPerformed.FIRE:
-                        i.Button = Buttons.B;
-                        i.Key = Keys.Space;
+                        item.Button = Buttons.B;
+                        item.Key = Keys.Space;
                         break;
                     case ActionPerformed.BACK:
-                        i.Button = Buttons.Back;
-                        i.Key = Keys.Escape;
+                        item.Button = Buttons.Back;
+                        item.Key = Keys.Escape;
                         break;
                     case ActionPerformed.PAUSE:
-                        i.Button = Buttons.Start;
-                        i.Key = Keys.Escape;
+                        item.Button = Buttons.Start;
+                        item.Key = Keys.Escape;
                         break;
                 }
-                actionMapping.Add(a, i);
+                actionMapping.Add(action, item);
             }
         }
 
@@ -208,30 +208,30 @@ namespace GARRINIX.Multispaceinvaders.Input
         /// <remarks>Alternatively uses the keys method to verify if a movement of the
         /// invader craft or selection of a menu item is a new depression of one of the
         /// permitted keyboard keys.  Fire, left and right only need to be held down.</remarks>
-        /// <param name="a">The action that the user performed.</param>
+        /// <param name="action">The action that the user performed.</param>
         /// <returns>Should be true if the new action is a new press, false otherwise.</returns>
-        public bool checkNewInput(ActionPerformed a)
+        public bool checkNewInput(ActionPerformed action)
         {
-            if (a == ActionPerformed.FIRE || a == ActionPerformed.LEFT || a == ActionPerformed.RIGHT)
+            if (action == ActionPerformed.FIRE || action == ActionPerformed.LEFT || action == ActionPerformed.RIGHT)
             {
                 if (gamePadState.IsConnected)
                 {
-                    return gamePadState.IsButtonDown(actionMapping[a].Button);
+                    return gamePadState.IsButtonDown(actionMapping[action].Button);
                 }
                 else
                 {
-                    return keyboardState.IsKeyDown(actionMapping[a].Key);
+                    return keyboardState.IsKeyDown(actionMapping[action].Key);
                 }
             }
             else
             {
                 if (gamePadState.IsConnected)
                 {
-                    return previousGamePadState.IsButtonUp(actionMapping[a].Button) && gamePadState.IsButtonDown(actionMapping[a].Button);
+                    return previousGamePadState.IsButtonUp(actionMapping[action].Button) && gamePadState.IsButtonDown(actionMapping[action].Button);
                 }
                 else
                 {
-                    return previousKeyboardState.IsKeyUp(actionMapping[a].Key) && keyboardState.IsKeyDown(actionMapping[a].Key);
+                    return previousKeyboardState.IsKeyUp(actionMapping[action].Key) && keyboardState.IsKeyDown(actionMapping[action].Key);
                 }
             }
         }
@@ -241,12 +241,12 @@ namespace GARRINIX.Multispaceinvaders.Input
         /// Gets the associated button with the action passed to this
         /// function by looking up the information in the dictionary.
         /// </summary>
-        /// <param name="a">An action performed (such as SELECT).</param>
+        /// <param name="action">An action performed (such as SELECT).</param>
         /// <returns>Returns a button type (used to get button names
         /// for the moving spaceship).</returns>
-        public Buttons GetButtonFor(ActionPerformed a)
+        public Buttons GetButtonFor(ActionPerformed action)
         {
-            return actionMapping[a].Button;
+            return actionMapping[action].Button;
         }
 
 
@@ -254,12 +254,12 @@ namespace GARRINIX.Multispaceinvaders.Input
         /// Gets the associated key with the action passed to this function
         /// by looking up the information in a dictionary.
         /// </summary>
-        /// <param name="a">An action performed (such as SELECT).</param>
+        /// <param name="action">An action performed (such as SELECT).</param>
         /// <returns>Returns a key type (used to print names of keys
         /// for the moving spaceship).</returns>
-        public Keys GetKeyFor(ActionPerformed a)
+        public Keys GetKeyFor(ActionPerformed action)
         {
-            return actionMapping[a].Key;
+            return actionMapping[action].Key;
         }
     }
 }

@@ -111,7 +111,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             // choose the strings to display.
             String endGameString = wonGame ? WONGAMESTRING : LOSTGAMESTRING;
-            String goBackString = InputWrapper.ISPadConnected ?
+            String goBackString = InputWrapper.IsPadConnected ?
                 "Press " + InputWrapper.GetButtonFor(ActionPerformed.SELECT) +
                 " to go back to the Main screen" :
                 "Press " + InputWrapper.GetKeyFor(ActionPerformed.SELECT) +

@@ -71,10 +71,10 @@ namespace GARRINIX.Multispaceinvaders.Core
             // determine our "and you are..." description
             string statusText = InvadersGame.IsNetworkReady ? "Ready" : "Not Ready";
 
-            string backText = InputWrapper.ISPadConnected ?
+            string backText = InputWrapper.IsPadConnected ?
                 "Or press " + InputWrapper.GetButtonFor(ActionPerformed.BACK) + " to go back to Network Menu"
                 : "Or press " + InputWrapper.GetKeyFor(ActionPerformed.BACK) + " to go back to Network Menu";
-            string loadingText = InputWrapper.ISPadConnected ?
+            string loadingText = InputWrapper.IsPadConnected ?
                 "Press " + InputWrapper.GetButtonFor(ActionPerformed.SELECT) + " to start the game"
                 : "Press " + InputWrapper.GetKeyFor(ActionPerformed.SELECT) + " to start the game";
 

@@ -39,8 +39,8 @@ namespace GARRINIX.Multispaceinvaders.Core
         public OptionsMenu(MultispaceInvaders invadersInstance)
             : base(invadersInstance, TITLE)
         {
-            Random coinIssuer = new Random();
-            int selectBack = coinIssuer.Next(NUMOFBACKGROUNDS);
+            Random rand = new Random();
+            int selectBack = rand.Next(NUMOFBACKGROUNDS);
             soundVol = InvadersGame.SoundWrapper.SoundVolume;
             musicVol = InvadersGame.SoundWrapper.MusicVolume;
 
@@ -65,17 +65,17 @@ namespace GARRINIX.Multispaceinvaders.Core
             musicVolItem.RightOption += MusicVolRightOption;
             menu.Items.Add(musicVolItem);
 
-            MenuItem dummy = new MenuItem("Switch Fullscreen ON/OFF");
-            dummy.Activate += ToggleFullScreen;
-            menu.Items.Add(dummy);
+            MenuItem menuItem = new MenuItem("Switch Fullscreen ON/OFF");
+            menuItem.Activate += ToggleFullScreen;
+            menu.Items.Add(menuItem);
 
-            dummy = new MenuItem("");
-            dummy.IsDisabled = true;
-            menu.Items.Add(dummy);
-            dummy = new MenuItem("Back To Main menu");
+            menuItem = new MenuItem("");
+            menuItem.IsDisabled = true;
+            menu.Items.Add(menuItem);
+            menuItem = new MenuItem("Back To Main menu");
 
-            dummy.Activate += BackToMainMenu;
-            menu.Items.Add(dummy);
+            menuItem.Activate += BackToMainMenu;
+            menu.Items.Add(menuItem);
 
             #endregion
         }

@@ -343,9 +343,9 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// <param name="gameTime">Local update time.</param>
         /// <param name="battleFieldWidth">Right wall clipping.</param>
         /// <param name="bulletsOnScreen">Collection of bullets actually fired and on screen.</param>
-        public void LocalUpdate(GameTime gameTime, float battleFieldWidth, List<Bullet> bulletsOnScreen, MovementXDirection d, bool hasFired, SoundWrapper soundWrapper)
+        public void LocalUpdate(GameTime gameTime, float battleFieldWidth, List<Bullet> bulletsOnScreen, MovementXDirection direction, bool hasFired, SoundWrapper soundWrapper)
         {
-            Update(gameTime, battleFieldWidth, d);
+            Update(gameTime, battleFieldWidth, direction);
             if (fireTimer <= 0f && hasFired)
             {
                 Fire(bulletsOnScreen);

@@ -48,13 +48,13 @@ namespace GARRINIX.Multispaceinvaders.Core
             sessionSelectionItem.Activate += JoinSession;
             menu.Items.Add(sessionSelectionItem);
 
-            MenuItem dummy = new MenuItem("");
-            dummy.IsDisabled = true;
-            menu.Items.Add(dummy);
+            MenuItem menuItem = new MenuItem("");
+            menuItem.IsDisabled = true;
+            menu.Items.Add(menuItem);
 
-            dummy = new MenuItem("Back To Network menu");
-            dummy.Activate += BackToNetworkMenu;
-            menu.Items.Add(dummy);
+            menuItem = new MenuItem("Back To Network menu");
+            menuItem.Activate += BackToNetworkMenu;
+            menu.Items.Add(menuItem);
 
             #endregion
         }

@@ -14,14 +14,14 @@ namespace GARRINIX.Multispaceinvaders.Core
         public const string BLACKBACKGROUNDIMAGE = "blackBackg";
 
         /// <summary>Texture used to darken the game behind the menu</summary>
-        private Texture2D backgroundColor;
+        private Texture2D blackBackground;
 
         public PauseMenu(MultispaceInvaders invadersInstance)
             : base(invadersInstance, TITLE)
         {
             InvadersGame.SoundWrapper.PauseMusic();
             sceneBackground = null; // in order to ignore its blank color
-            backgroundColor = ContentManager.Load<Texture2D>(BLACKBACKGROUNDIMAGE);
+            blackBackground = ContentManager.Load<Texture2D>(BLACKBACKGROUNDIMAGE);
 
             // Initialize the menu.
             MenuItem menuItem;
@@ -61,7 +61,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             //darken down background
             spriteBatch.Begin();
-            spriteBatch.Draw(backgroundColor,
+            spriteBatch.Draw(blackBackground,
                 new Rectangle(0, 0, GraphicsDev.Viewport.Width, GraphicsDev.Viewport.Height), backColor);
             spriteBatch.End();
 

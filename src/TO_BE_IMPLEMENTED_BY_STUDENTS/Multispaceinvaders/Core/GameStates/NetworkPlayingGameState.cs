@@ -716,10 +716,10 @@ namespace GARRINIX.Multispaceinvaders.Core
             }
 
             // draw ships only if they are alive
-            foreach (Playership s in this.ships.Values)
+            foreach (Playership ship in this.ships.Values)
             {
-                if (s.IsStillAlive)
-                    s.Draw(spriteBatch);
+                if (ship.IsStillAlive)
+                    ship.Draw(spriteBatch);
             }
             if (!createNewWave)
                 this.invadersFleet.Draw(spriteBatch);
@@ -803,9 +803,9 @@ namespace GARRINIX.Multispaceinvaders.Core
             Int32 gamerIndex = 0;
             localGamerIndex = InvadersGame.NetworkLocalGamerIndex;
 
-            foreach (var g in networkGamers)
+            foreach (var gamer in networkGamers)
             {
-                Playership playershipComponent = new Playership(Playership.DEFAULTLIVES, g.Id,
+                Playership playershipComponent = new Playership(Playership.DEFAULTLIVES, gamer.Id,
                     this.ContentManager.Load<Texture2D>("playershipSheet"));
 
                 // offset of the ship along the x axis
@@ -820,9 +820,9 @@ namespace GARRINIX.Multispaceinvaders.Core
                 // setup score
                 scores.Add(playershipComponent.PlayerIndex, 0);
 
-                returnShips.Add(g.Id, playershipComponent);
+                returnShips.Add(gamer.Id, playershipComponent);
                 // setup player bullets
-                playerBullets.Add(g.Id, new List<Bullet>());
+                playerBullets.Add(gamer.Id, new List<Bullet>());
                 gamerIndex++;
             }
 

@@ -325,12 +325,12 @@ namespace GARRINIX.Multispaceinvaders.Core
                                 for (int i = 0; i < hitCnt; ++i )
                                     playersUpdate.HitShips[i] = packetReader.ReadByte();
 
-                                // read player's bullet positions for enemy to evaluate collision with core
-                                byte playerBulletCnt = packetReader.ReadByte();
-                                playersUpdate.InvaderBulletIndices = new byte[playerBulletCnt];
-                                playersUpdate.InvaderBulletPositions = new Vector2[playerBulletCnt];
+                                // read invaders' bullet positions for enemy to evaluate collision with core
+                                byte invaderBulletCnt = packetReader.ReadByte();
+                                playersUpdate.InvaderBulletIndices = new byte[invaderBulletCnt];
+                                playersUpdate.InvaderBulletPositions = new Vector2[invaderBulletCnt];
 
-                                for (int i = 0; i < playerBulletCnt; ++i)
+                                for (int i = 0; i < invaderBulletCnt; ++i)
                                 {
                                     playersUpdate.InvaderBulletPositions[i] = packetReader.ReadVector2();
                                     playersUpdate.InvaderBulletIndices[i] = packetReader.ReadByte();
@@ -373,9 +373,9 @@ namespace GARRINIX.Multispaceinvaders.Core
 
                                 //the killer idx of the enemy (== bullet index of player gamers bullet fires)
                                 // 3. read invader fleet data for adjust
-                                byte fleetColCount = packetReader.ReadByte();
+                                byte enemyCount = packetReader.ReadByte();
                                 enemyFleetUpdate.Enemies = new Dictionary<byte, Vector2>();
-                                for (int i = 0; i < fleetColCount; ++i)
+                                for (int i = 0; i < enemyCount; ++i)
                                     enemyFleetUpdate.Enemies.Add(packetReader.ReadByte(), packetReader.ReadVector2());
 
                                 // indicate that the enemy server signaled to create new wave(redundant for a while)
@@ -402,10 +402,10 @@ namespace GARRINIX.Multispaceinvaders.Core
             enemyFleetUpdate.IsFresh = false;
         }
 
-        public void SendMovementNotification(float xPos, MovementXDirection m)
+        public void SendMovementNotification(float xPos, MovementXDirection direction)
         {
             packetWriter.Write((byte)PacketPreamble.MOVEMENTNOTIFICATION);
-            packetWriter.Write((byte)m);
+            packetWriter.Write((byte)direction);
             packetWriter.Write(xPos);
 
             SendData(255, SendDataOptions.Reliable);
@@ -467,12 +467,12 @@ namespace GARRINIX.Multispaceinvaders.Core
             // build list index-position about arrays of enemies
             List<byte> fleetIndices = new List<byte>();
             List<Vector2> enemiesPosition = new List<Vector2>();
-            for (int r = 0; r < invaderFleet.Count; ++r)
+            for (int c = 0; c < invaderFleet.Count; ++c)
             {
-                    for (int c = 0; c < invaderFleet[r].Count; ++c)
+                    for (int r = 0; r < invaderFleet[c].Count; ++r)
                     {
-                        fleetIndices.Add(invaderFleet[r].ElementAt<EnemyShip>(c).ShipIndex);
-                        enemiesPosition.Add(invaderFleet[r].ElementAt<EnemyShip>(c).Position);
+                        fleetIndices.Add(invaderFleet[c].ElementAt<EnemyShip>(r).ShipIndex);
+                        enemiesPosition.Add(invaderFleet[c].ElementAt<EnemyShip>(r).Position);
                     }
             }
 
@@ -492,11 +492,11 @@ namespace GARRINIX.Multispaceinvaders.Core
             
         }
 
-        public void SendEndOfGameUpdate(EndOfGameCondition ge)
+        public void SendEndOfGameUpdate(EndOfGameCondition condition)
         {
             packetWriter.Write((byte)PacketPreamble.ENDGAMECONDITION);
 
-            if (ge == EndOfGameCondition.DEFEAT)
+            if (condition == EndOfGameCondition.DEFEAT)
                 packetWriter.Write(true);
             else
                 packetWriter.Write(false);
@@ -599,7 +599,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// also calls HookSessionEvents() here,
         /// because of this, no need to be called at ScanForNetworkSession().
         /// </remarks>
-        public bool JoinNetworkSession(AvailableNetworkSession ansess)
+        public bool JoinNetworkSession(AvailableNetworkSession availableSession)
         {
             if(networkSession != null)
                 networkSession.Dispose();
@@ -607,8 +607,8 @@ namespace GARRINIX.Multispaceinvaders.Core
             try
             {
                 Console.WriteLine("Trying JoinNetworkSession()");
-                networkSession = NetworkSession.Join(ansess);
-                Console.WriteLine("Session joined (" + ansess.HostGamertag + " hosting) , " + "next call HookSessionEvents()");
+                networkSession = NetworkSession.Join(availableSession);
+                Console.WriteLine("Session joined (" + availableSession.HostGamertag + " hosting) , " + "next call HookSessionEvents()");
 
                 // Session joined successfully, call the Session Events
                 isHosting = false;
@@ -716,12 +716,12 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// <returns>
         /// string of the gamertag string or " "(error or not-found.)
         /// </returns>
-        public string GetNetworkGamerTag(byte p)
+        public string GetNetworkGamerTag(byte gamerId)
         {
             if(networkSession == null || networkSession.IsDisposed)
                 return " ";
 
-            NetworkGamer gamer = networkSession.FindGamerById(p);
+            NetworkGamer gamer = networkSession.FindGamerById(gamerId);
             if(gamer == null)
                 return " ";
 

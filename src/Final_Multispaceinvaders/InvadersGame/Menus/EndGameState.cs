@@ -116,28 +116,28 @@ namespace GARRINIX.Multispaceinvaders.Core
                 " to go back to the Main screen" :
                 "Press " + InputWrapper.GetKeyFor(ActionPerformed.SELECT) +
                 " to go back to the Main screen";
-            Vector2 textSizeVec = gameStringFont.MeasureString(endGameString) / 2;  // Allows string to be in center of screen
-            textSizeVec.Y += 200;
-            Vector2 textSizeVec2 = smallFont.MeasureString(goBackString) / 2;
-            textSizeVec2.Y -= 80;
+            Vector2 endGameTextOffset = gameStringFont.MeasureString(endGameString) / 2;  // Allows string to be in center of screen
+            endGameTextOffset.Y += 200;
+            Vector2 goBackTextOffset = smallFont.MeasureString(goBackString) / 2;
+            goBackTextOffset.Y -= 80;
 
             spriteBatch.Begin();
 
             // Draw both of the strings (otherwise it becomes rather boring to exit).
-            spriteBatch.DrawString(gameStringFont, endGameString, pos - textSizeVec,
+            spriteBatch.DrawString(gameStringFont, endGameString, pos - endGameTextOffset,
                 wonGame ? Color.Yellow : Color.Red);
 
             // gets open position for the scores to reside.
             for (int i = 0; i < finalScores.Length; i++)
             {
-                Vector2 textSizeVec3 = spriteFont.MeasureString(finalScores[i]) / 2;
-                textSizeVec3.Y += (50 - 35 * i);
+                Vector2 scoreTextOffset = spriteFont.MeasureString(finalScores[i]) / 2;
+                scoreTextOffset.Y += (50 - 35 * i);
 
-                spriteBatch.DrawString(spriteFont, finalScores[i], pos - textSizeVec3
+                spriteBatch.DrawString(spriteFont, finalScores[i], pos - scoreTextOffset
                     , i == 0 ? Color.YellowGreen : Color.MediumSpringGreen);
             }
 
-            spriteBatch.DrawString(smallFont, goBackString, pos - textSizeVec2,
+            spriteBatch.DrawString(smallFont, goBackString, pos - goBackTextOffset,
                 Color.White);
 
 

@@ -160,7 +160,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             invaderFleetBullets = new List<Bullet>();
 
             // set bullet texture of all playerships (all ships share the same bullet texture though)
-            Playership.SetBulletTexture(this.ContentManager.Load<Texture2D>("shellSheet"));
+            Playership.SetBulletTexture(this.ContentManager.Load<Texture2D>(Bullet.ALLIEDBULLETSSPRITESHEET));
 
             localGamerIndex = 0;
 
@@ -168,12 +168,12 @@ namespace GARRINIX.Multispaceinvaders.Core
             ships = generateShips();
 
             // set bullet texture of all enemy ships
-            EnemyShip.setBulletTexture(this.ContentManager.Load<Texture2D>("invaderBulletSheet"));
+            EnemyShip.setBulletTexture(this.ContentManager.Load<Texture2D>(Bullet.INVADERBULLETSSPRITESHEET));
 
             // create enemy fleet
             invadersFleet = new EnemyFleet();
             invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel,
-                                    this.ContentManager.Load<Texture2D>("spaceInvaderSheet"));
+                                    this.ContentManager.Load<Texture2D>(EnemyShip.SPRITESHEET));
 
             playerUpdateTimer = PLAYERUPDATESTIME;
             enemyUpdateTimer = ENEMYUPDATESTIME;
@@ -573,7 +573,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     // create the new wave
                     invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW,
                                                   currentLevel,
-                                                  this.ContentManager.Load<Texture2D>("spaceInvaderSheet"));
+                                                  this.ContentManager.Load<Texture2D>(EnemyShip.SPRITESHEET));
                     newWaveTimer = WAITBETWEENWAVESOFENEMIES;
                 }
             }
@@ -657,7 +657,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     // create a brand new wave
                     invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW,
                                                   currentLevel,
-                                                  this.ContentManager.Load<Texture2D>("spaceInvaderSheet"));
+                                                  this.ContentManager.Load<Texture2D>(EnemyShip.SPRITESHEET));
 
                     createNewWave = false;
                 }
@@ -806,7 +806,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             foreach (var gamer in networkGamers)
             {
                 Playership playershipComponent = new Playership(Playership.DEFAULTLIVES, gamer.Id,
-                    this.ContentManager.Load<Texture2D>("playershipSheet"));
+                    this.ContentManager.Load<Texture2D>(Playership.SPRITESHEET));
 
                 // offset of the ship along the x axis
                 float movement = (gamerIndex % 2 == 0) ? -((float)GraphicsDev.Viewport.Width) /

@@ -95,10 +95,10 @@ namespace GARRINIX.Multispaceinvaders.Core
             EnemyShip.setBulletTexture(ContentManager.Load<Texture2D>(Bullet.INVADERBULLETSSPRITESHEET));
 
             invadersFleet = new EnemyFleet();
-            invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel, ContentManager.Load<Texture2D>("spaceInvaderSheet"));
+            invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel, ContentManager.Load<Texture2D>(EnemyShip.SPRITESHEET));
 
             ships[0] = new Playership(Playership.DEFAULTLIVES, (byte)rand.Next(0, 20),
-                ContentManager.Load<Texture2D>("playershipSheet"));
+                ContentManager.Load<Texture2D>(Playership.SPRITESHEET));
             ships[0].Position = new Vector2(GraphicsDev.Viewport.Width / 2 - ships[0].Texture.Width / 2,
                 GraphicsDev.Viewport.Height - ships[0].Texture.Height / 2);
         }
@@ -128,7 +128,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                     else
                     {
                         createNewWave = false;
-                        invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel, ContentManager.Load<Texture2D>("spaceInvaderSheet"));
+                        invadersFleet.InitializeFleet(ENEMIESPERCOLUMN, ENEMIESPERROW, currentLevel, ContentManager.Load<Texture2D>(EnemyShip.SPRITESHEET));
                         newWaveTimer = 0;
                     }
                 }

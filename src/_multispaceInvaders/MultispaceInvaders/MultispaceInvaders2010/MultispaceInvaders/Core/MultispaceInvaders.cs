@@ -112,14 +112,14 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// </summary>
         public byte GetPlayerDataServerIndex
         {
-            get { return serverRoleIndices[0]; }
+            get { return serverRoleIndices[(int)ServerRole.PLAYERDATAROLE]; }
         }
         /// <summary>
         /// Returns NetworkGamer.Id of the gamer which was assigned as enemy-fleet-data server
         /// </summary>
         public byte GetEnemyFleetDataServerIndex
         {
-            get { return serverRoleIndices[1]; }
+            get { return serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE]; }
         }
 
         
@@ -272,14 +272,14 @@ namespace GARRINIX.Multispaceinvaders.Core
                             if (sender.IsHost)
                             {
                                 serverRoleIndices = packetReader.ReadBytes(2);
-                                isPlayerDataServer = (serverRoleIndices[0] == NetworkLocalGamerIndex);
-                                isEnemyFleetDataServer = (serverRoleIndices[1] == NetworkLocalGamerIndex);
+                                isPlayerDataServer = (serverRoleIndices[(int)ServerRole.PLAYERDATAROLE] == NetworkLocalGamerIndex);
+                                isEnemyFleetDataServer = (serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE] == NetworkLocalGamerIndex);
                             }
                             break;
 
                         case PacketPreamble.ENDGAMECONDITION:
-                            if(sender.Id == serverRoleIndices[1] ||
-                                    sender.Id == serverRoleIndices[0])
+                            if(sender.Id == serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE] ||
+                                    sender.Id == serverRoleIndices[(int)ServerRole.PLAYERDATAROLE])
                             {
                                 bool playerIsDead = packetReader.ReadBoolean();
 
@@ -314,7 +314,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                             movementNotifications[sender.Id] = mn;
                             break;
                         case PacketPreamble.PLAYERSDATAUPDATE:
-                            if (sender.Id == serverRoleIndices[0])
+                            if (sender.Id == serverRoleIndices[(int)ServerRole.PLAYERDATAROLE])
                             {
                                 playersUpdate.IsFresh = true;    // 1.set to indicate fresh data arrival
 
@@ -340,7 +340,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
                         case PacketPreamble.ENEMYFLEETDATAUPDATE:
                             // enemy fleet data update packet received from enemy server
-                            if (sender.Id == serverRoleIndices[1])
+                            if (sender.Id == serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE])
                             {
                                 enemyFleetUpdate.IsFresh = true;    // set to indicate fresh data arrival
 
@@ -417,7 +417,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             packetWriter.Write((byte)PacketPreamble.FIRENOTIFICATION);
             packetWriter.Write(pos);
 
-            SendDataToServer(serverRoleIndices[1]);
+            SendDataToServer(serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE]);
         }
 
         //nw 업데이트 송신 : 플레이어기체 정보 및 그를 중심으로한 전패킷들이므로 이는 Primary Local Gamer Only이며, 이를 재분배함
@@ -654,9 +654,9 @@ namespace GARRINIX.Multispaceinvaders.Core
             int n1 = rnd.Next(connectedGamers.Count);
 
             serverRoleIndices = new byte[2];
-            serverRoleIndices[0] = connectedGamers[n1].Id;
+            serverRoleIndices[(int)ServerRole.PLAYERDATAROLE] = connectedGamers[n1].Id;
             int n2 = rnd.Next(connectedGamers.Count);
-            serverRoleIndices[1] = connectedGamers[n2].Id;
+            serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE] = connectedGamers[n2].Id;
 
             Console.WriteLine(networkSession.FindGamerById(connectedGamers[n1].Id) + ", "
                 + networkSession.FindGamerById( connectedGamers[n2].Id));
@@ -777,10 +777,10 @@ namespace GARRINIX.Multispaceinvaders.Core
 
                 if(serverRoleIndices != null)
                 {
-                    if(networkSession.FindGamerById(serverRoleIndices[0]) == null)
-                        Console.WriteLine("PlayerDataSever is gone (" + serverRoleIndices[0] +")");
-                    if(networkSession.FindGamerById(serverRoleIndices[1]) == null)
-                        Console.WriteLine("EnemyFleetDataSever is gone (" +serverRoleIndices[1] + ")");
+                    if(networkSession.FindGamerById(serverRoleIndices[(int)ServerRole.PLAYERDATAROLE]) == null)
+                        Console.WriteLine("PlayerDataSever is gone (" + serverRoleIndices[(int)ServerRole.PLAYERDATAROLE] +")");
+                    if(networkSession.FindGamerById(serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE]) == null)
+                        Console.WriteLine("EnemyFleetDataSever is gone (" +serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE] + ")");
                     ReAssignServerRoles();
                 }
 
@@ -797,11 +797,11 @@ namespace GARRINIX.Multispaceinvaders.Core
             bool isPrimaryGone = false;
             bool isSecondaryGone = false;
 
-            if(networkSession.FindGamerById(serverRoleIndices[1]) == null)
+            if(networkSession.FindGamerById(serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE]) == null)
             {
                 isSecondaryGone = true;
             }
-            if(networkSession.FindGamerById(serverRoleIndices[0]) == null)
+            if(networkSession.FindGamerById(serverRoleIndices[(int)ServerRole.PLAYERDATAROLE]) == null)
             {
                 isPrimaryGone = true;
             }
@@ -820,12 +820,12 @@ namespace GARRINIX.Multispaceinvaders.Core
                     if(isSecondaryGone)
                     {
                         int n1 = rnd.Next(connectedGamers.Count);
-                        serverRoleIndices[1] = connectedGamers[n1].Id;
+                        serverRoleIndices[(int)ServerRole.ENEMYFLEETDATAROLE] = connectedGamers[n1].Id;
                     }
                     else
                     {
                         int n2 = rnd.Next(connectedGamers.Count);
-                        serverRoleIndices[0] = connectedGamers[n2].Id;
+                        serverRoleIndices[(int)ServerRole.PLAYERDATAROLE] = connectedGamers[n2].Id;
                     }
                 }
 

@@ -114,7 +114,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// <param name="spriteBatch">Batch contenente la catena di draw operations.</param>
         public override void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Draw(Texture, Position, new Rectangle(cellWidth * currentCell, 0, cellWidth, cellHeight), Microsoft.Xna.Framework.Color.White, 0f, Center, 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(Texture, Position, new Rectangle(cellWidth * currentCell, 0, cellWidth, cellHeight), Color.White, 0f, Center, 1f, SpriteEffects.None, 0);
         }
     }
 }

@@ -402,10 +402,10 @@ namespace GARRINIX.Multispaceinvaders.Core
             }
             else if (BoundingBox.Right > battleFieldWidth)
             {
-                Position = new Vector2((int)(battleFieldWidth - BoundingBox.Width / 2), Position.Y);
+                Position = new Vector2(battleFieldWidth - BoundingBox.Width / 2, Position.Y);
             }
             else
-                base.Move((int)offsetX);
+                base.Move(offsetX);
         }
 
         private void Fire(List<Bullet> bulletsOnScreen)

@@ -69,7 +69,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             if (selectedIndex < 0)
                 selectedIndex = availableSessions.Count - 1;
             System.Console.WriteLine("selectedIndex: " + selectedIndex);
-            this.sessionSelectionItem.Name = string.Format("Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)");
+            this.sessionSelectionItem.Name = "Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)";
             System.Console.WriteLine("Available sessions: " + availableSessions.Count);
         }
 
@@ -81,7 +81,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             if (selectedIndex >= availableSessions.Count)
                 selectedIndex = 0;
             System.Console.WriteLine("selectedIndex: " + selectedIndex);
-            this.sessionSelectionItem.Name = string.Format("Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)");
+            this.sessionSelectionItem.Name = "Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)";
         }
 
         #endregion
@@ -115,7 +115,7 @@ namespace GARRINIX.Multispaceinvaders.Core
             {
                 availableSessions = sessions.ToList();
                 selectedIndex = 0;
-                this.sessionSelectionItem.Name = string.Format("Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)");
+                this.sessionSelectionItem.Name = "Host: " + availableSessions[selectedIndex].HostGamertag + " (" + availableSessions[selectedIndex].CurrentGamerCount + " players)";
             }
         }
 

@@ -14,7 +14,7 @@ namespace GARRINIX.Multispaceinvaders.Core
     /// </summary>
     class EnemyShip : FlyingObject
     {
-        #region Race control
+        #region Rate control
 
         public const int FIRERATE = 1;
 
@@ -85,7 +85,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         /// <summary>
         /// Riferimento a PRNG statico per la generazione dell'evento sparo casuale.
         /// </summary>
-        private static Random randomGenr = new Random();
+        private static Random randomGenerator = new Random();
 
         #endregion
 
@@ -143,7 +143,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         {
             // Update of the animation from the base class.
             base.Update(gameTime);
-            if(randomGenr.Next(10000) <= FIRERATE)
+            if(randomGenerator.Next(10000) <= FIRERATE)
             {
                 if (soundWrapper != null)
                     soundWrapper.PlayCue("invfire");
@@ -159,7 +159,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         public void RandomFire(List<Bullet> invaderBullets, byte progressiveInvaderBulletIndex)
         {
             // Fire randomly, at a rate set by FIRERATE.
-            if (randomGenr.Next(10000) <= FIRERATE)
+            if (randomGenerator.Next(10000) <= FIRERATE)
                 Fire(invaderBullets, progressiveInvaderBulletIndex);
         }
 

@@ -119,7 +119,7 @@ namespace GARRINIX.Multispaceinvaders.Core
         float enemyUpdateTimer;
 
         // records of player kills for infrequent updates
-        private List<EnemyKillRecord> infraUpdateKillRecords;
+        private List<EnemyKillRecord> infrequentUpdateKillRecords;
 
         /// <summary>
         /// A read-only property returning the final score points of each player
@@ -177,7 +177,7 @@ namespace GARRINIX.Multispaceinvaders.Core
 
             playerUpdateTimer = PLAYERUPDATESTIME;
             enemyUpdateTimer = ENEMYUPDATESTIME;
-            infraUpdateKillRecords = new List<EnemyKillRecord>();
+            infrequentUpdateKillRecords = new List<EnemyKillRecord>();
 
             InvadersGame.MarkEnemyFleetUpdateAsRead();
             InvadersGame.MarkPlayersUpdateAsRead();
@@ -536,7 +536,7 @@ namespace GARRINIX.Multispaceinvaders.Core
                             EnemyKillRecord killRecord;
                             killRecord.enemyKilledIndex = deadEnemyIndex;
                             killRecord.killerIndex = bullet.ShooterIndex;
-                            infraUpdateKillRecords.Add(killRecord);
+                            infrequentUpdateKillRecords.Add(killRecord);
                         }
                     }
                 }
@@ -591,8 +591,8 @@ namespace GARRINIX.Multispaceinvaders.Core
                     }
                 }
                 InvadersGame.SendEnemyFleetDataUpdate(invadersFleet, listOfAllBullets,
-                    infraUpdateKillRecords, createNewWave);
-                infraUpdateKillRecords.Clear();
+                    infrequentUpdateKillRecords, createNewWave);
+                infrequentUpdateKillRecords.Clear();
                 enemyUpdateTimer -= ((float)Math.Floor(enemyUpdateTimer / ENEMYUPDATESTIME)) *
                 ENEMYUPDATESTIME;
             }

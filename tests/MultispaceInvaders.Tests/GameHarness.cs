@@ -111,6 +111,10 @@ namespace GARRINIX.Multispaceinvaders.Tests
             // MonoGame shuts OpenAL down with its game but does not start it again for the next one
             FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
             soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+            // nor forgets the sounds its game left playing, which would use up the next games' voices
+            FieldInfo playing = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool")
+                .GetField("_playingInstances", BindingFlags.NonPublic | BindingFlags.Static);
+            ((System.Collections.IList)playing.GetValue(null)).Clear();
         }
     }
 }

@@ -107,14 +107,18 @@ namespace GARRINIX.Multispaceinvaders.Tests
         {
             // as the end of the game's process would
             Game.DisposeCurrentNetworkSession();
+            // MonoGame keeps the sounds a game left playing, which would use up the next games' voices:
+            // release them while their game's OpenAL still runs, not later in a finalizer
+            List<SoundEffectInstance> playing = (List<SoundEffectInstance>)typeof(SoundEffect).Assembly
+                .GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool")
+                .GetField("_playingInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (SoundEffectInstance instance in playing.ToArray())
+                instance.Dispose();
             Game.Dispose();
+            playing.Clear();
             // MonoGame shuts OpenAL down with its game but does not start it again for the next one
             FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
             soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
-            // nor forgets the sounds its game left playing, which would use up the next games' voices
-            FieldInfo playing = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool")
-                .GetField("_playingInstances", BindingFlags.NonPublic | BindingFlags.Static);
-            ((System.Collections.IList)playing.GetValue(null)).Clear();
         }
     }
 }
